@@ -49,3 +49,34 @@ internal static class ShortcutUtil
         catch { }
     }
 }
+
+/// <summary>
+/// The shell link object's IShellLinkW, with only the members ShortcutUtil calls; the
+/// _VtblGap entries keep the other slots of the Windows vtable in place.
+/// </summary>
+[System.Runtime.InteropServices.ComImport]
+[System.Runtime.InteropServices.Guid("000214F9-0000-0000-C000-000000000046")]
+[System.Runtime.InteropServices.InterfaceType(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown)]
+internal interface IShellLinkW
+{
+    void _VtblGap1_4();
+    void SetDescription([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string pszName);
+    void _VtblGap2_1();
+    void SetWorkingDirectory([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string pszDir);
+    void _VtblGap3_1();
+    void SetArguments([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string pszArgs);
+    void _VtblGap4_5();
+    void SetIconLocation([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string pszIconPath, int iIcon);
+    void _VtblGap5_2();
+    void SetPath([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string pszFile);
+}
+
+/// <summary>IPersistFile of the shell link object, with only Save.</summary>
+[System.Runtime.InteropServices.ComImport]
+[System.Runtime.InteropServices.Guid("0000010B-0000-0000-C000-000000000046")]
+[System.Runtime.InteropServices.InterfaceType(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown)]
+internal interface IPersistFileLnk
+{
+    void _VtblGap1_3();
+    void Save([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string pszFileName, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Bool)] bool fRemember);
+}
