@@ -10,18 +10,12 @@ using Xunit;
 
 public class UninstallTests
 {
-    static readonly string Target = Program.DefaultInstallDir();
-    static readonly string DesktopLnk = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "朝夕.lnk");
-    static readonly string StartupLnk = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Startup), "朝夕.lnk");
-    static readonly string MenuDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.StartMenu), "Programs", "朝夕");
-    static readonly string UserData = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Everyday");
-
     static void Install()
     {
-        InstallCore.ExtractPayload(Target, (t, p) => { });
-        InstallCore.CreateShortcuts(Target, true, true, true);
-        InstallCore.WriteUninstallInfo(Target);
-        Directory.CreateDirectory(UserData);
+        InstallCore.ExtractPayload(Installed.Target, (t, p) => { });
+        InstallCore.CreateShortcuts(Installed.Target, true, true, true);
+        InstallCore.WriteUninstallInfo(Installed.Target);
+        Directory.CreateDirectory(Installed.UserData);
     }
 
     /// <summary>Runs the uninstall as /uninstall does, pressing the named buttons of each dialog in turn.</summary>
@@ -51,15 +45,15 @@ public class UninstallTests
         Install();
         RunAnswering("卸载", "OK");
 
-        Assert.False(File.Exists(DesktopLnk));
-        Assert.False(File.Exists(StartupLnk));
-        Assert.False(Directory.Exists(MenuDir));
+        Assert.False(File.Exists(Installed.DesktopLnk));
+        Assert.False(File.Exists(Installed.StartupLnk));
+        Assert.False(Directory.Exists(Installed.MenuDir));
         Assert.Null(Registry.CurrentUser.OpenSubKey(Program.UninstallKey));
         Assert.Null(Registry.CurrentUser.OpenSubKey(Program.AppKey));
-        Assert.True(Directory.Exists(UserData));
+        Assert.True(Directory.Exists(Installed.UserData));
         // The folder goes two seconds later, through PowerShell.
-        for (int i = 0; i < 100 && Directory.Exists(Target); i++) Thread.Sleep(200);
-        Assert.False(Directory.Exists(Target));
+        for (int i = 0; i < 100 && Directory.Exists(Installed.Target); i++) Thread.Sleep(200);
+        Assert.False(Directory.Exists(Installed.Target));
     }
 
     [Fact]
@@ -68,9 +62,9 @@ public class UninstallTests
         Install();
         RunAnswering("取消");
 
-        Assert.True(File.Exists(Path.Combine(Target, "Everyday.exe")));
-        Assert.True(File.Exists(DesktopLnk));
-        Assert.True(Directory.Exists(MenuDir));
+        Assert.True(File.Exists(Path.Combine(Installed.Target, "Everyday.exe")));
+        Assert.True(File.Exists(Installed.DesktopLnk));
+        Assert.True(Directory.Exists(Installed.MenuDir));
         Assert.NotNull(Registry.CurrentUser.OpenSubKey(Program.UninstallKey));
     }
 
