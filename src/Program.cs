@@ -220,6 +220,7 @@ internal static class InstallCore
                     p.CloseMainWindow();
                 }
                 catch { }
+                finally { p.Dispose(); }
             }
             // Gives windows 700 ms to close cleanly before the survivors are killed.
             Thread.Sleep(700);
@@ -239,7 +240,9 @@ internal static class InstallCore
         {
             // The try/catch would swallow every exception; the message test lets only the "still
             // running" error escape.
-            if (Process.GetProcessesByName("Everyday").Length > 0)
+            Process[] left = Process.GetProcessesByName("Everyday");
+            foreach (Process p in left) p.Dispose();
+            if (left.Length > 0)
                 throw new Exception("朝夕仍在运行，请先完全退出（含托盘图标）后再安装。");
         }
         catch (Exception ex)
@@ -271,7 +274,7 @@ internal static class InstallCore
                 {
                     foreach (Process p in Process.GetProcessesByName("Everyday"))
                     {
-                        try { if (!p.HasExited) p.Kill(); } catch { }
+                        try { if (!p.HasExited) p.Kill(); } catch { } finally { p.Dispose(); }
                     }
                 }
                 catch { }
@@ -287,8 +290,14 @@ internal static class InstallCore
             Directory.CreateDirectory(target);
             return;
         }
+        // A setup started from its own copy in the install folder keeps that running file, which
+        // Windows cannot delete.
+        string self = Path.GetFullPath(Assembly.GetExecutingAssembly().Location);
         foreach (string entry in Directory.GetFileSystemEntries(target))
-            DeleteEntryWithRetry(entry, 8);
+        {
+            if (!string.Equals(Path.GetFullPath(entry), self, StringComparison.OrdinalIgnoreCase))
+                DeleteEntryWithRetry(entry, 8);
+        }
     }
 
     private static bool SameVolumeRoot(string a, string b)
@@ -392,6 +401,8 @@ internal static class InstallCore
     private static Exception WrapAccessDenied(Exception ex)
     {
         string msg = ex.Message ?? "";
+        // An error that already carries the guidance below is passed on as it is.
+        if (msg.IndexOf("请先完全退出朝夕（含托盘），再重试", StringComparison.Ordinal) >= 0) return ex;
         if (ex is UnauthorizedAccessException
             || msg.IndexOf("访问被拒绝", StringComparison.OrdinalIgnoreCase) >= 0
             || msg.IndexOf("Access to the path", StringComparison.OrdinalIgnoreCase) >= 0

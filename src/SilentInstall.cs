@@ -14,16 +14,17 @@ static class SilentInstall
             // older versions just launch what is there.
             if (Program.ComparePackageToInstalled(cur) <= 0)
             {
-                // Launches from the default directory even when the existing install was found
-                // elsewhere.
-                if (launchAfter) TryLaunch(target);
+                // Launches the existing install, wherever it was found.
+                if (launchAfter) TryLaunch(existing);
                 return;
             }
         }
 
         InstallCore.ExtractPayload(target, (t, p) => { });
-        InstallCore.CreateShortcuts(target, false, true, false);
+        // Uninstall info first, as the wizard does, so the uninstall link finds the setup's copy
+        // in the install folder.
         InstallCore.WriteUninstallInfo(target);
+        InstallCore.CreateShortcuts(target, false, true, false);
         if (launchAfter) TryLaunch(target);
     }
 
