@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.InteropServices.ComTypes;
 
 /// <summary>创建 Windows 快捷方式(.lnk)</summary>
 internal static class ShortcutUtil
@@ -33,7 +34,7 @@ internal static class ShortcutUtil
         // The icon comes from the target's first icon resource; a failure keeps the default icon.
         try { link.SetIconLocation(target, 0); } catch { }
 
-        IPersistFileLnk persist = (IPersistFileLnk)link;
+        IPersistFile persist = (IPersistFile)link;
         // Writing the .lnk goes through the COM persist interface; true makes the saved path the
         // link's current file.
         persist.Save(lnkPath, true);
@@ -69,14 +70,4 @@ internal interface IShellLinkW
     void SetIconLocation([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string pszIconPath, int iIcon);
     void _VtblGap5_2();
     void SetPath([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string pszFile);
-}
-
-/// <summary>IPersistFile of the shell link object, with only Save.</summary>
-[System.Runtime.InteropServices.ComImport]
-[System.Runtime.InteropServices.Guid("0000010B-0000-0000-C000-000000000046")]
-[System.Runtime.InteropServices.InterfaceType(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown)]
-internal interface IPersistFileLnk
-{
-    void _VtblGap1_3();
-    void Save([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPWStr)] string pszFileName, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Bool)] bool fRemember);
 }

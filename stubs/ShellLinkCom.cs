@@ -1,8 +1,10 @@
 // Stand-in for the Windows shell link COM object, compiled in place of src/ShellLinkCom.cs off
 // Windows, where there is no COM. Save writes the link's fields as text lines at the .lnk path.
+using System;
 using System.IO;
+using System.Runtime.InteropServices.ComTypes;
 
-internal class ShellLinkCom : IShellLinkW, IPersistFileLnk
+internal class ShellLinkCom : IShellLinkW, IPersistFile
 {
     private string path = "", workingDirectory = "", description = "", arguments = "", iconLocation = "";
 
@@ -29,5 +31,9 @@ internal class ShellLinkCom : IShellLinkW, IPersistFileLnk
     public void _VtblGap3_1() { }
     public void _VtblGap4_5() { }
     public void _VtblGap5_2() { }
-    public void _VtblGap1_3() { }
+    public void GetClassID(out Guid pClassID) { pClassID = Guid.Empty; }
+    public int IsDirty() { return 0; }
+    public void Load(string pszFileName, int dwMode) { throw new NotSupportedException(); }
+    public void SaveCompleted(string pszFileName) { }
+    public void GetCurFile(out string ppszFileName) { ppszFileName = null; }
 }
