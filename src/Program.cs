@@ -196,7 +196,7 @@ internal static class InstallCore
             psi.WindowStyle = ProcessWindowStyle.Hidden;
             Process p = Process.Start(psi);
             // Waits at most 5 s; the kill is best-effort and never blocks or fails the install.
-            try { if (p != null) p.WaitForExit(5000); } finally { if (p != null) ((IDisposable)p).Dispose(); }
+            try { if (p != null) p.WaitForExit(5000); } finally { if (p != null) p.Dispose(); }
         }
         catch { }
     }

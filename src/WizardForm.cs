@@ -479,8 +479,7 @@ internal sealed class WizardForm : System.Windows.Forms.Form
         // Pages map to rail steps one to one, except the failure page, which highlights the
         // install step (3). Steps before it are shown as done, and steps after it are dimmed.
         int step = p;
-        if (p == 0) step = 0;
-        else if (p == 5) step = 3;
+        if (p == 5) step = 3;
         for (int i = 0; i < stepLabels.Length; i++)
         {
             if (i == step)
@@ -617,7 +616,6 @@ internal sealed class WizardForm : System.Windows.Forms.Form
             if (chkLaunch.Checked)
             {
                 string exe = System.IO.Path.Combine(installTarget ?? Program.DefaultInstallDir(), "Everyday.exe");
-                string launchPath = exe;
                 string workDir = System.IO.Path.GetDirectoryName(exe);
                 // Deferred through the message queue, so the click handler finishes before the
                 // form hides, the app starts and the wizard closes. A launch failure is reported,
@@ -627,7 +625,7 @@ internal sealed class WizardForm : System.Windows.Forms.Form
                     this.Hide();
                     try
                     {
-                        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(launchPath)
+                        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(exe)
                         {
                             WorkingDirectory = workDir,
                             UseShellExecute = true
