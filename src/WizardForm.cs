@@ -15,8 +15,7 @@ internal sealed class WizardForm : System.Windows.Forms.Form
     private readonly System.Windows.Forms.Button btnNext;
     private readonly System.Windows.Forms.Label[] stepLabels;
     /// <summary>
-    /// One entry per step label in the rail; the five names must stay in step with the five labels
-    /// built in the constructor.
+    /// One entry per step label in the rail; the constructor builds one label for each name.
     /// </summary>
     private readonly string[] stepNames = new string[] { "欢迎", "位置", "选项", "安装", "完成" };
     private System.Windows.Forms.Panel pageWelcome;
@@ -101,8 +100,8 @@ internal sealed class WizardForm : System.Windows.Forms.Form
         };
         rail.Controls.Add(brand);
 
-        stepLabels = new System.Windows.Forms.Label[5];
-        for (int i = 0; i < 5; i++)
+        stepLabels = new System.Windows.Forms.Label[stepNames.Length];
+        for (int i = 0; i < stepNames.Length; i++)
         {
             stepLabels[i] = new System.Windows.Forms.Label
             {
@@ -117,7 +116,7 @@ internal sealed class WizardForm : System.Windows.Forms.Form
 
         var foot = new System.Windows.Forms.Label
         {
-            Text = "v1.2.0 · Windows", ForeColor = System.Drawing.Color.FromArgb(130, 130, 130),
+            Text = "v" + Program.Version + " · Windows", ForeColor = System.Drawing.Color.FromArgb(130, 130, 130),
             Left = 20, Top = 424, Width = 168, Height = 20,
             Font = new System.Drawing.Font("Microsoft YaHei UI", 9f)
         };
@@ -194,13 +193,13 @@ internal sealed class WizardForm : System.Windows.Forms.Form
         // means the same version.
         if (cmp > 0)
         {
-            detail = "本机已安装 v" + ver + "，安装包为 v1.2.0。";
-            upgradeLabel = "升级到 v1.2.0（保留课表与设置）";
+            detail = "本机已安装 v" + ver + "，安装包为 v" + Program.Version + "。";
+            upgradeLabel = "升级到 v" + Program.Version + "（保留课表与设置）";
         }
         else if (cmp < 0)
         {
-            detail = "本机已安装更新的 v" + ver + "，安装包为 v1.2.0。";
-            upgradeLabel = "仍安装此包 v1.2.0（覆盖程序，保留课表）";
+            detail = "本机已安装更新的 v" + ver + "，安装包为 v" + Program.Version + "。";
+            upgradeLabel = "仍安装此包 v" + Program.Version + "（覆盖程序，保留课表）";
         }
         else
         {
@@ -409,7 +408,7 @@ internal sealed class WizardForm : System.Windows.Forms.Form
         AddTitle(pageDone, "安装完成");
         var done = new System.Windows.Forms.Label
         {
-            Text = "已就绪 · v1.2.0\n\n接下来：\n· 可从开始菜单打开朝夕\n· 若 360 / 电脑管家提示拦截，请选允许（添加图标或开机启动，不是病毒）\n· 首次打开将进入操作引导",
+            Text = "已就绪 · v" + Program.Version + "\n\n接下来：\n· 可从开始菜单打开朝夕\n· 若 360 / 电脑管家提示拦截，请选允许（添加图标或开机启动，不是病毒）\n· 首次打开将进入操作引导",
             Left = 28, Top = 88, Width = 464, Height = 200,
             ForeColor = System.Drawing.Color.FromArgb(58, 58, 58),
             Font = new System.Drawing.Font("Microsoft YaHei UI", 10f)
