@@ -169,7 +169,7 @@ sealed class UninstallConfirmForm : Form
         Font = new System.Drawing.Font("Microsoft YaHei UI", 9f);
         BackColor = System.Drawing.Color.White;
 
-        var lbl = new Label { Text = "确定卸载 朝夕 EVERYDAY？", Left = 20, Top = 18, Width = 380, Height = 28, Font = new System.Drawing.Font("Microsoft YaHei UI", 11f, System.Drawing.FontStyle.Bold) };
+        var titleLabel = new Label { Text = "确定卸载 朝夕 EVERYDAY？", Left = 20, Top = 18, Width = 380, Height = 28, Font = new System.Drawing.Font("Microsoft YaHei UI", 11f, System.Drawing.FontStyle.Bold) };
         var sub = new Label { Text = "程序文件将被删除。课表等个人数据默认保留在本机，重装后可继续使用。", Left = 20, Top = 52, Width = 380, Height = 40, ForeColor = System.Drawing.Color.FromArgb(58, 58, 58) };
         chkDelete = new CheckBox { Text = "同时删除本机课表与设置等用户数据", Left = 20, Top = 98, Width = 380, Height = 24, Checked = false };
         chkDeleteLegacy = new CheckBox { Text = "一并删除旧版「课桌 CLASS DESK」数据", Left = 40, Top = 124, Width = 360, Height = 24, Checked = true, Enabled = false };
@@ -197,7 +197,7 @@ sealed class UninstallConfirmForm : Form
         AcceptButton = ok;
         CancelButton = cancel;
 
-        Controls.Add(lbl);
+        Controls.Add(titleLabel);
         Controls.Add(sub);
         Controls.Add(chkDelete);
         Controls.Add(chkDeleteLegacy);

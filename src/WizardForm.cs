@@ -114,20 +114,20 @@ internal sealed class WizardForm : System.Windows.Forms.Form
             rail.Controls.Add(stepLabels[i]);
         }
 
-        var foot = new System.Windows.Forms.Label
+        var versionFooter = new System.Windows.Forms.Label
         {
             Text = "v" + Program.Version + " · Windows", ForeColor = System.Drawing.Color.FromArgb(130, 130, 130),
             Left = 20, Top = 424, Width = 168, Height = 20,
             Font = new System.Drawing.Font("Microsoft YaHei UI", 9f)
         };
-        var footer2 = new System.Windows.Forms.Label
+        var makerFooter = new System.Windows.Forms.Label
         {
             Text = "造物星辰出品", ForeColor = System.Drawing.Color.FromArgb(150, 150, 150),
             Left = 20, Top = 446, Width = 168, Height = 22,
             Font = new System.Drawing.Font("Microsoft YaHei UI", 9f)
         };
-        rail.Controls.Add(foot);
-        rail.Controls.Add(footer2);
+        rail.Controls.Add(versionFooter);
+        rail.Controls.Add(makerFooter);
 
         content = new System.Windows.Forms.Panel
         {
@@ -236,7 +236,7 @@ internal sealed class WizardForm : System.Windows.Forms.Form
 
         pagePath = MkPage();
         AddTitle(pagePath, "选择安装位置");
-        var lbl = new System.Windows.Forms.Label
+        var installToLabel = new System.Windows.Forms.Label
         {
             Text = "安装到", Left = 28, Top = 88, Width = 100, Height = 22, ForeColor = Muted
         };
@@ -341,7 +341,7 @@ internal sealed class WizardForm : System.Windows.Forms.Form
         {
             Text = "所需空间：约 180 MB", Left = 28, Top = 202, Width = 464, Height = 22, ForeColor = Muted
         };
-        pagePath.Controls.Add(lbl);
+        pagePath.Controls.Add(installToLabel);
         pagePath.Controls.Add(txtPath);
         pagePath.Controls.Add(btnBrowse);
         pagePath.Controls.Add(chkDefault);
@@ -366,7 +366,7 @@ internal sealed class WizardForm : System.Windows.Forms.Form
         {
             Text = "开机时启动朝夕（可在应用内再改）", Left = 28, Top = 186, Width = 464, Height = 28, Checked = true
         };
-        var lbl2 = new System.Windows.Forms.Label
+        var afterInstallHdr = new System.Windows.Forms.Label
         {
             Text = "完成后", Left = 28, Top = 220, Width = 200, Height = 22, ForeColor = Muted,
             Font = new System.Drawing.Font("Microsoft YaHei UI", 9f, System.Drawing.FontStyle.Bold)
@@ -385,7 +385,7 @@ internal sealed class WizardForm : System.Windows.Forms.Form
         pageOptions.Controls.Add(chkDesktop);
         pageOptions.Controls.Add(chkStart);
         pageOptions.Controls.Add(chkAuto);
-        pageOptions.Controls.Add(lbl2);
+        pageOptions.Controls.Add(afterInstallHdr);
         pageOptions.Controls.Add(chkLaunch);
         pageOptions.Controls.Add(note);
 
